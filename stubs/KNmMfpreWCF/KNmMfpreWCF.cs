@@ -78,9 +78,9 @@ namespace KNmMfpreWCF
             }
         }
 
-        private static object Primero(object[] rows)
+        private static IEnumerable<object> PrimeraColumna(object[] rows)
         {
-            return rows.Length == 0 ? null : ((object[])rows[0])[0];
+            return rows.Select(r => ((object[])r)[0]);
         }
 
         private void Sesion()
@@ -123,7 +123,7 @@ namespace KNmMfpreWCF
         public object AS_GetProviderNames()
         {
             Sesion();
-            return string.Join(",", Correr("select name from sqlite_master where type = 'table' order by name", new object[0], -1).Select(r => ((object[])r)[0]));
+            return string.Join(",", PrimeraColumna(Correr("select name from sqlite_master where type = 'table' order by name", new object[0], -1)));
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
@@ -162,7 +162,7 @@ namespace KNmMfpreWCF
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Sesion();
-            return Correr("select name from pragma_table_info(?)", new object[] { ProviderName }, -1).Select(r => ((object[])r)[0]).ToArray();
+            return PrimeraColumna(Correr("select name from pragma_table_info(?)", new object[] { ProviderName }, -1)).ToArray();
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
@@ -200,7 +200,7 @@ namespace KNmMfpreWCF
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
             Sesion();
-            pDataOUT = pArrPrograma.Select(c => Primero(Correr("select PATH from PROGRAMAS where CODIGO = ?", new object[] { c }, 1))).ToArray();
+            pDataOUT = pArrPrograma.Select(c => PrimeraColumna(Correr("select PATH from PROGRAMAS where CODIGO = ?", new object[] { c }, 1)).FirstOrDefault()).ToArray();
         }
 
         public void AsignaEmpresa(object[] pDataIN)
