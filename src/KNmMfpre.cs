@@ -10,7 +10,7 @@ namespace KNmMfpreBD
     /// COM-visible bridge that forwards each call to the WCF channel in com. Set_Appserver must run
     /// before any other member, since com is only assigned there. Every failure reaches the caller
     /// as a COMException, except the communication and timeout branches of ProgramLogin, which
-    /// return 0.
+    /// return 1 with the error text.
     /// </summary>
     [ComVisible (true)]
     [ProgId("KNmMfpreBD.KNmMfpre")]
@@ -43,9 +43,9 @@ namespace KNmMfpreBD
 
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values and repeats the last login. It
-        /// requires a prior Set_Appserver and ProgramLogin. If the login returns 1, the server's
-        /// error text is raised as a COMException. A return of 0, including one caused by a
-        /// swallowed communication error, lets the retry go ahead.
+        /// requires a prior Set_Appserver and ProgramLogin. If the login returns 1, including on a
+        /// communication error, its error text is raised as a COMException. A return of 0 lets the
+        /// retry go ahead.
         /// </summary>
         private void InicializaServer()
         {
@@ -307,8 +307,10 @@ namespace KNmMfpreBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Stored values are used by
-            // InicializaServer.
+            // Aborts the previous channel, which may be faulted, and replaces it. Stored values
+            // are used by InicializaServer.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmMfpreWCF>(valueA, valueB).Channel;
         }
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -331,18 +333,17 @@ namespace KNmMfpreBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Communication failures and timeouts are returned as 0 with the error text, not
-                // thrown. InicializaServer treats only 1 as a failure, so these cases let its
-                // retry proceed.
+                // Communication failures and timeouts are returned as 1 with the error text, not
+                // thrown, so InicializaServer raises them instead of retrying.
                 p_data_out = (object)0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = (object)0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
