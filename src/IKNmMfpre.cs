@@ -1,12 +1,4 @@
 using System;
-using System.Web;
-using System.Web.Security;
-using System.Web.UI;
-using System.Web.UI.HtmlControls;
-using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
-using System.ServiceModel;
-using System.ServiceModel.Web;
 using System.Runtime.InteropServices;
 
 namespace KNmMfpreBD
