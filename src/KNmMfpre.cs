@@ -324,7 +324,7 @@ namespace KNmMfpreBD
                 object[] ObjIN = (object[])p_data_in;
                 object[] ObjOUT;
                 int retorno = com.ProgramLogin(ObjIN, out ObjOUT, out p_txtError);
-                p_data_out = (object)ObjOUT;
+                p_data_out = ObjOUT;
                 return retorno;
             }
             catch (FaultException ex)
@@ -335,13 +335,13 @@ namespace KNmMfpreBD
             {
                 // Communication failures and timeouts are returned as 1 with the error text, not
                 // thrown, so InicializaServer raises them instead of retrying.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 1;
             }
             catch (System.TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 1;
             }
@@ -370,7 +370,7 @@ namespace KNmMfpreBD
             {
                 object[] objOUT;
                 int retorno = com.Generic(objIN, out objOUT);
-                pDataOUT = (object)objOUT;
+                pDataOUT = objOUT;
                 return retorno;
             }
             catch (FaultException ex)
@@ -397,7 +397,7 @@ namespace KNmMfpreBD
             {
                 // Generic's communication errors and the endpoints below are never retried. The
                 // caller must sign in again.
-                return (System.DateTime)com.BuscarFechaServidor();
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -447,7 +447,7 @@ namespace KNmMfpreBD
                 object[] ObjIN = (object[])pArrPrograma;
                 object[] ObjOUT;
                 com.BuscarPathProgramaArreglo(ObjIN, pStParams, pStTipUsua, pStCodUsua, out ObjOUT);
-                pDataOUT = (object)ObjOUT;
+                pDataOUT = ObjOUT;
             }
             catch (FaultException ex)
             {
@@ -472,8 +472,7 @@ namespace KNmMfpreBD
             try
             {
                 object[] ObjIN = (object[])pDataIN;
-                int retorno = com.GenerarRMT(ObjIN);
-                return retorno;
+                return com.GenerarRMT(ObjIN);
             }
             catch (FaultException ex)
             {
@@ -528,7 +527,7 @@ namespace KNmMfpreBD
             {
                 ObjIN = (object[])pDataIN;
                 retorno = com.EjecutarSQL(ObjIN, out ObjOUT, out pStError);
-                pDataOUT = (object)ObjOUT;
+                pDataOUT = ObjOUT;
                 return retorno;
             }
             catch (FaultException ex)
@@ -543,7 +542,7 @@ namespace KNmMfpreBD
                 // unwrapped.
                 ObjIN = (object[])pDataIN;
                 retorno = com.EjecutarSQL(ObjIN, out ObjOUT, out pStError);
-                pDataOUT = (object)ObjOUT;
+                pDataOUT = ObjOUT;
                 return retorno;
             }
             catch (System.TimeoutException ex)
@@ -552,7 +551,7 @@ namespace KNmMfpreBD
 
                 ObjIN = (object[])pDataIN;
                 retorno = com.EjecutarSQL(ObjIN, out ObjOUT, out pStError);
-                pDataOUT = (object)ObjOUT;
+                pDataOUT = ObjOUT;
                 return retorno;
             }
             catch (Exception ex)
